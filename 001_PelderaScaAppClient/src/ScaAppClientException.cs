@@ -1,0 +1,16 @@
+/*
+ * Common base of this client's exception types, so callers can catch all of them with one clause.
+ */
+using System;
+
+
+namespace Peldera.ScaAppClient
+{
+    public class ScaAppClientException : System.Exception
+    {
+        public ScaAppClientException(string message, System.Exception innerException = null)
+            : base(message, innerException)
+        {
+        }
+    }
+}
