@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Peldera.Infra;
+
+namespace Peldera.SourceResolver
+{
+    public interface INugetService
+    {
+        bool IsInstalled();
+
+        /// <summary>
+        /// Restores the project in the directory and reads its lock data; None when restore wrote none.
+        /// </summary>
+        Maybe<ProjectLockFile> ResolveDependencies(string projectDirectory);
+    }
+
+    public sealed class ProjectLockFile
+    {
+        /// <summary>
+        /// Target framework → package name → package.
+        /// </summary>
+        public Dictionary<string, Dictionary<string, ProjectLockFileDependency>> TargetFrameWorks { get; set; }
+    }
+
+    public sealed class ProjectLockFileDependency
+    {
+        public NugetDependencyType Type { get; set; }
+
+        public string Version { get; set; }
+
+        /// <summary>
+        /// Dependency name → version.
+        /// </summary>
+        public Dictionary<string, string> Dependencies { get; set; }
+    }
+
+    public enum NugetDependencyType
+    {
+        Unknown,
+        Package,
+        Project
+    }
+
+    public sealed class NugetService : INugetService
+    {
+        private const string AssetsFile = "obj/project.assets.json";
+
+        public bool IsInstalled() => CommandRunner.IsInstalled("dotnet", "--version");
+
+        public Maybe<ProjectLockFile> ResolveDependencies(string projectDirectory)
+        {
+            CommandRunner.Run(projectDirectory, "dotnet", "restore");
+            var assetsPath = Path.Combine(projectDirectory, AssetsFile);
+            return File.Exists(assetsPath) ? Maybe<ProjectLockFile>.Set(ReadAssets(File.ReadAllText(assetsPath))) : Maybe<ProjectLockFile>.None;
+        }
+
+        /// <summary>
+        /// Reads the targets of project.assets.json, whose keys are name/version; each dependency
+        /// gets the version resolved in the same target.
+        /// </summary>
+        internal static ProjectLockFile ReadAssets(string json)
+        {
+            var targets = (JObject)JObject.Parse(json)["targets"];
+            if (targets == null)
+            {
+                return new ProjectLockFile();
+            }
+
+            var frameworks = new Dictionary<string, Dictionary<string, ProjectLockFileDependency>>();
+            foreach (var target in targets.Properties())
+            {
+                var packages = ((JObject)target.Value).Properties().ToDictionary(p => p.Name.Split('/')[0], p => p);
+                frameworks[target.Name] = packages.ToDictionary(p => p.Key, p => new ProjectLockFileDependency
+                {
+                    Type = ParseType((string)p.Value.Value["type"]),
+                    Version = p.Value.Name.Split('/')[1],
+                    Dependencies = ((JObject)p.Value.Value["dependencies"])?.Properties().ToDictionary(
+                        d => d.Name,
+                        d => packages.TryGetValue(d.Name, out var resolved) ? resolved.Name.Split('/')[1] : (string)d.Value)
+                });
+            }
+
+            return new ProjectLockFile { TargetFrameWorks = frameworks };
+        }
+
+        private static NugetDependencyType ParseType(string type) => type == "package" ? NugetDependencyType.Package
+            : type == "project" ? NugetDependencyType.Project : NugetDependencyType.Unknown;
+    }
+}

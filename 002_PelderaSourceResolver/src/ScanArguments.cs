@@ -1,0 +1,31 @@
+namespace Peldera.SourceResolver
+{
+    public interface IScanArguments
+    {
+        bool ShouldResolveDependenciesLocally { get; }
+
+        ScanFilePattern ExcludePatterns { get; }
+
+        bool ShouldReplaceGradleWrapperFiles { get; }
+
+        string NpmPartialResultsFallbackScriptPath { get; }
+
+        bool IgnoreDevDependencies { get; }
+    }
+
+    /// <summary>
+    /// Options of one scan, as the caller gives them.
+    /// </summary>
+    public sealed class ScanArguments : IScanArguments
+    {
+        public bool ShouldResolveDependenciesLocally { get; set; } = true;
+
+        public ScanFilePattern ExcludePatterns { get; set; } = new ScanFilePattern();
+
+        public bool ShouldReplaceGradleWrapperFiles { get; set; }
+
+        public string NpmPartialResultsFallbackScriptPath { get; set; }
+
+        public bool IgnoreDevDependencies { get; set; }
+    }
+}
