@@ -80,7 +80,7 @@ namespace Peldera.ScaResolver
                 
                 // An unfinished scan exits before the summary is printed, because its risk report
                 // cannot be relied on.
-                if (scaAppResult.ScanStatusCode != ScanStatusCode.Finished)
+                if (scaAppResult.ScanStatusCode != ScanStatusCode.Done)
                 {
                     _logger.Info($"Scan was not successful with status: {scaAppResult.ScanStatusCode}");
                     Environment.Exit(4);
