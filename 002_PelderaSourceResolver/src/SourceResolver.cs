@@ -45,12 +45,14 @@ namespace Peldera.SourceResolver
             });
 
             var requiredFilesPattern = _dependencyResolutionManager.GetAllResolverRequiredFilesPattern();
-            var manifestFiles = files.Select(f => f.RelativePath).Where(requiredFilesPattern.IsMatchingAnyPattern).OrderBy(p => p).ToList();
+            var relativeFilePaths = files.Select(f => f.RelativePath).OrderBy(p => p).ToList();
 
-            // Without local resolution the manifests are only named, so that they are uploaded.
+            // The resolve option analyzers also read files that no resolver takes, such as
+            // settings.gradle. Without local resolution the manifests are only named, so that
+            // they are uploaded.
             var results = scanArguments.ShouldResolveDependenciesLocally
-                ? _dependencyResolvingService.ResolveDependenciesForFiles(manifestFiles, scanPath, scanArguments)
-                : manifestFiles.Select(f => new DependencyResolutionResult { PackageManagerFile = f }).ToList();
+                ? _dependencyResolvingService.ResolveDependenciesForFiles(relativeFilePaths, scanPath, scanArguments)
+                : relativeFilePaths.Where(requiredFilesPattern.IsMatchingAnyPattern).Select(f => new DependencyResolutionResult { PackageManagerFile = f }).ToList();
             foreach (var result in results)
             {
                 result.PackageManagerFile = Path.GetRelativePath(scanPath, Path.Combine(scanPath, result.PackageManagerFile));
