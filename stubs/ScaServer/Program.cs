@@ -15,7 +15,8 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 
-var app = WebApplication.CreateBuilder(args).Build();
+// Settings and data are read next to the built server, whatever folder it is started from.
+var app = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory }).Build();
 var settings = app.Configuration;
 var vulnerabilities = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "vulnerabilities.csv")).Skip(1)
     .Select(l => l.Split(',')).Where(f => f.Length == 3)

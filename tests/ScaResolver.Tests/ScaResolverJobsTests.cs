@@ -141,7 +141,7 @@ namespace Peldera.ScaResolver.Tests
             var (exitCode, output) = Run("-v");
 
             Assert.Equal(0, exitCode);
-            Assert.StartsWith("CxSCA Resolver ", output);
+            Assert.Matches(@"Resolver \d+\.\d+", output);
         }
 
         [Fact]
@@ -164,6 +164,14 @@ namespace Peldera.ScaResolver.Tests
         public void WrongPasswordExitsWithThree()
         {
             Assert.Equal(3, Scan(CreateFolder(("a.txt", "a")), "-p", "wrong", "-q").ExitCode);
+        }
+
+        [Fact]
+        public void UnreachableScaServerExitsWithFour()
+        {
+            var arguments = new[] { "-s", CreateFolder(("a.txt", "a")), "-p", "secret", "-q", "--authentication_server_url", ScaServerFixture.Url, "--server_url", "http://localhost:5096" };
+
+            Assert.Equal(4, Run(arguments).ExitCode);
         }
 
         [Fact]
