@@ -14,10 +14,8 @@ namespace Peldera.Logging.Abstractions.Interfaces
         void Info(string message, object data);
         void Info(string message, Exception exception = null, object data = null);
 
-        void Warning(string message, object data);
         void Warning(string message, Exception exception = null, object data = null);
 
-        void Error(string message, object data);
         void Error(string message, Exception exception = null, object data = null);
     }
 }

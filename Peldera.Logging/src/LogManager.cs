@@ -40,9 +40,7 @@ namespace Peldera.Logging.Logger
             public void Debug(string message, Exception exception = null, object data = null) => Write(LogEventLevel.Debug, message, exception, data);
             public void Info(string message, object data) => Write(LogEventLevel.Information, message, null, data);
             public void Info(string message, Exception exception = null, object data = null) => Write(LogEventLevel.Information, message, exception, data);
-            public void Warning(string message, object data) => Write(LogEventLevel.Warning, message, null, data);
             public void Warning(string message, Exception exception = null, object data = null) => Write(LogEventLevel.Warning, message, exception, data);
-            public void Error(string message, object data) => Write(LogEventLevel.Error, message, null, data);
             public void Error(string message, Exception exception = null, object data = null) => Write(LogEventLevel.Error, message, exception, data);
 
             private void Write(LogEventLevel level, string message, Exception exception, object data)

@@ -56,10 +56,8 @@ namespace FluentArgs
 
         public GivenBuilder Given => new GivenBuilder(this, _definition);
 
-        public ParameterBuilder<Action<string>, string> Parameter(params string[] names) => Parameter<string>(names);
-
-        public ParameterBuilder<Action<T>, T> Parameter<T>(params string[] names)
-            => new ParameterBuilder<Action<T>, T>(_definition, names, false);
+        public ParameterBuilder<Action<string>, string> Parameter(params string[] names)
+            => new ParameterBuilder<Action<string>, string>(_definition, names, false);
     }
 
     public sealed class GivenBuilder

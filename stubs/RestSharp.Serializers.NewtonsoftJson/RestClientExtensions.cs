@@ -15,7 +15,7 @@ namespace RestSharp.Serializers.NewtonsoftJson
             => client.UseSerializer(() => new JsonNetSerializer());
     }
 
-    public sealed class JsonNetSerializer : IRestSerializer
+    internal sealed class JsonNetSerializer : IRestSerializer
     {
         public string[] SupportedContentTypes { get; } = { "application/json", "text/json", "text/x-json", "*+json" };
 

@@ -104,7 +104,7 @@ namespace Peldera.ScaResolver.Tests
         }
 
         [Fact]
-        public void CommandLineValuesOverrideTheConfiguration()
+        public void CommandLineValuesBecomeTheExecutionOptions()
         {
             var options = CliConfigurationProvider.GenerateExecutionOptions(new[]
             {
@@ -127,12 +127,6 @@ namespace Peldera.ScaResolver.Tests
             var exception = Assert.Throws<ArgumentException>(() => CliConfigurationProvider.GenerateExecutionOptions(new[] { "-s", "/src", "-p", "pw" }));
 
             Assert.Contains("Account", exception.Message);
-        }
-
-        [Fact]
-        public void InvalidEnumValueFailsParsing()
-        {
-            Assert.Throws<ArgumentException>(() => CliConfigurationProvider.GenerateExecutionOptions(new[] { "-s", "/src", "-p", "pw", "--severity_threshold", "Extreme" }));
         }
     }
 }

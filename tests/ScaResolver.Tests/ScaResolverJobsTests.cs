@@ -119,6 +119,7 @@ namespace Peldera.ScaResolver.Tests
             Assert.Contains("Resolved 4 dependencies for file composer/composer.json. [Status=Success]", output);
             Assert.Contains("Resolved 2 dependencies for file sbt/build.sbt. [Status=Success]", output);
             Assert.Matches(@"Resolved [1-9]\d* dependencies for file nuget/app.csproj. \[Status=Success\]", output);
+            Assert.Contains("Scan warning: SkippedFile", output);
             Assert.Contains("Scan Summary", output);
             Assert.Contains("Full report available at: http://localhost:5080/app/#/projects/", output);
         }
