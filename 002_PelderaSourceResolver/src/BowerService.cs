@@ -3,25 +3,19 @@ using System.Linq;
 
 namespace Peldera.SourceResolver
 {
-    public interface IBowerService
-    {
-        bool IsInstalled();
-
-        IReadOnlyCollection<BowerTextTreeRow> ResolveDependencyTree(string projectDirectory);
-    }
-
     public sealed class BowerService : IBowerService
     {
-        public bool IsInstalled() => CommandRunner.IsInstalled("bower", "--version");
+        public bool IsInstalled() => CommandRunner.IsInstalled(".", "bower", "--version");
 
         /// <summary>
-        /// Installs and runs `bower list`; its first line is the project itself.
+        /// Installs and runs `bower list`, keeping its tree lines: info lines and the project
+        /// itself come before them.
         /// </summary>
         public IReadOnlyCollection<BowerTextTreeRow> ResolveDependencyTree(string projectDirectory)
         {
             CommandRunner.Run(projectDirectory, "bower", "install", "--allow-root");
             var output = CommandRunner.Run(projectDirectory, "bower", "list", "--allow-root");
-            return output.Split('\n').Skip(1).Where(l => l.Contains('#')).Select(l => new BowerTextTreeRow(l)).ToList();
+            return output.Split('\n').Where(l => l.Contains('─') && l.Contains('#')).Select(l => new BowerTextTreeRow(l)).ToList();
         }
     }
 

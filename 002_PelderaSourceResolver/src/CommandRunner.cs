@@ -54,13 +54,14 @@ namespace Peldera.SourceResolver
         }
 
         /// <summary>
-        /// True when the command starts and answers the given arguments successfully.
+        /// True when the command starts in the working directory and answers the given arguments
+        /// successfully.
         /// </summary>
-        public static bool IsInstalled(string fileName, params string[] arguments)
+        public static bool IsInstalled(string workingDirectory, string fileName, params string[] arguments)
         {
             try
             {
-                Run(".", fileName, arguments);
+                Run(workingDirectory, fileName, arguments);
                 return true;
             }
             catch (Win32Exception)

@@ -3,17 +3,6 @@ using Newtonsoft.Json;
 
 namespace Peldera.SourceResolver
 {
-    public interface IComposerService
-    {
-        bool IsInstalled();
-
-        ComposerListResult GenerateDependencyTree(string projectDirectory);
-
-        ComposerListResult GenerateAllDependencyList(string projectDirectory);
-
-        ComposerListResult GenerateProductionDependencyList(string projectDirectory);
-    }
-
     /// <summary>
     /// The JSON of `composer show --format=json`, with or without --tree.
     /// </summary>
@@ -37,9 +26,17 @@ namespace Peldera.SourceResolver
 
     public sealed class ComposerService : IComposerService
     {
-        public bool IsInstalled() => CommandRunner.IsInstalled("composer", "--version");
+        public bool IsInstalled() => CommandRunner.IsInstalled(".", "composer", "--version");
 
-        public ComposerListResult GenerateDependencyTree(string projectDirectory) => Show(projectDirectory, "--tree");
+        /// <summary>
+        /// Installs the packages first: `composer show` lists installed packages only, and the
+        /// resolver asks for the tree before the lists.
+        /// </summary>
+        public ComposerListResult GenerateDependencyTree(string projectDirectory)
+        {
+            CommandRunner.Run(projectDirectory, "composer", "install", "--no-interaction");
+            return Show(projectDirectory, "--tree");
+        }
 
         public ComposerListResult GenerateAllDependencyList(string projectDirectory) => Show(projectDirectory);
 

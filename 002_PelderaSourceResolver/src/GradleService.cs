@@ -5,20 +5,11 @@ using Peldera.SourceResolver.Exceptions;
 
 namespace Peldera.SourceResolver
 {
-    public interface IGradleService
-    {
-        bool IsInstalled();
-
-        IReadOnlyCollection<GradleTextTreeRow> ResolveDependencies(string projectDirectory, bool useGradleWrapper);
-
-        IReadOnlyCollection<GradleTextTreeRow> ResolveModuleDependencies(string projectDirectory, string module, bool useGradleWrapper);
-    }
-
     public sealed class GradleService : IGradleService
     {
         private const string Configuration = "runtimeClasspath";
 
-        public bool IsInstalled() => CommandRunner.IsInstalled("gradle", "--version");
+        public bool IsInstalled() => CommandRunner.IsInstalled(".", "gradle", "--version");
 
         public IReadOnlyCollection<GradleTextTreeRow> ResolveDependencies(string projectDirectory, bool useGradleWrapper)
             => RunDependencies(projectDirectory, "dependencies", useGradleWrapper);
@@ -28,17 +19,31 @@ namespace Peldera.SourceResolver
 
         /// <summary>
         /// Runs the dependencies task with the project's wrapper or the installed gradle and keeps
-        /// the tree lines, leaving out project dependencies.
+        /// the tree lines, leaving out project dependencies with the rows nested under them (each
+        /// module is resolved on its own).
         /// </summary>
         private static IReadOnlyCollection<GradleTextTreeRow> RunDependencies(string projectDirectory, string task, bool useGradleWrapper)
         {
             var gradle = useGradleWrapper ? Path.Combine(projectDirectory, GradleWrapperValidationUtil.WrapperScript) : "gradle";
             var output = CommandRunner.Run(projectDirectory, gradle, "-q", task, "--configuration", Configuration);
-            return output.Split('\n')
-                .Where(l => (l.StartsWith("+---") || l.StartsWith("\\---") || l.StartsWith("|") || l.StartsWith(" ")) && !l.Contains("--- project "))
-                .Where(l => l.Contains("---"))
-                .Select(l => new GradleTextTreeRow(l))
-                .ToList();
+            var rows = new List<GradleTextTreeRow>();
+            int? projectLevel = null;
+            foreach (var line in output.Split('\n').Where(l => (l.StartsWith("+---") || l.StartsWith("\\---") || l.StartsWith("|") || l.StartsWith(" ")) && l.Contains("---")))
+            {
+                var level = line.IndexOf("--- ");
+                if (level > projectLevel)
+                {
+                    continue;
+                }
+
+                projectLevel = line.Contains("--- project ") ? level : (int?)null;
+                if (projectLevel == null)
+                {
+                    rows.Add(new GradleTextTreeRow(line));
+                }
+            }
+
+            return rows;
         }
     }
 

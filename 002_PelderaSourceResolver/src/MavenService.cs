@@ -4,16 +4,9 @@ using System.Linq;
 
 namespace Peldera.SourceResolver
 {
-    public interface IMavenService
-    {
-        bool IsInstalled();
-
-        IReadOnlyCollection<MavenTextTreeRow> ResolveDependencies(string projectDirectory);
-    }
-
     public sealed class MavenService : IMavenService
     {
-        public bool IsInstalled() => CommandRunner.IsInstalled("mvn", "--version");
+        public bool IsInstalled() => CommandRunner.IsInstalled(".", "mvn", "--version");
 
         /// <summary>
         /// Runs `mvn dependency:tree` into a file and reads it; the first line is the project itself.

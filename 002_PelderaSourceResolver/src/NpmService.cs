@@ -5,25 +5,6 @@ using Peldera.SourceResolver.Exceptions;
 
 namespace Peldera.SourceResolver
 {
-    public interface INpmService
-    {
-        bool IsInstalled();
-
-        void RunInstallCommand(string directory);
-
-        void GeneratePackageLockFile(string directory);
-
-        /// <summary>
-        /// The installed tree as package-lock.json records it, nested by dependency.
-        /// </summary>
-        PackageLockFile GenerateDependencyTree(string directory, bool ignoreDevDependencies);
-
-        /// <summary>
-        /// npm's package-lock setting: whether npm writes package-lock.json.
-        /// </summary>
-        bool GetPackageLockConfigValue(string directory);
-    }
-
     /// <summary>
     /// One package of `npm ls --json --long` output.
     /// </summary>
@@ -44,7 +25,7 @@ namespace Peldera.SourceResolver
     {
         private const string Npm = "npm";
 
-        public bool IsInstalled() => CommandRunner.IsInstalled(Npm, "--version");
+        public bool IsInstalled() => CommandRunner.IsInstalled(".", Npm, "--version");
 
         public void RunInstallCommand(string directory) => CommandRunner.Run(directory, Npm, "install", "--ignore-scripts", "--no-audit", "--no-fund");
 

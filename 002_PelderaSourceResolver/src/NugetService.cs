@@ -6,16 +6,6 @@ using Peldera.Infra;
 
 namespace Peldera.SourceResolver
 {
-    public interface INugetService
-    {
-        bool IsInstalled();
-
-        /// <summary>
-        /// Restores the project in the directory and reads its lock data; None when restore wrote none.
-        /// </summary>
-        Maybe<ProjectLockFile> ResolveDependencies(string projectDirectory);
-    }
-
     public sealed class ProjectLockFile
     {
         /// <summary>
@@ -47,7 +37,7 @@ namespace Peldera.SourceResolver
     {
         private const string AssetsFile = "obj/project.assets.json";
 
-        public bool IsInstalled() => CommandRunner.IsInstalled("dotnet", "--version");
+        public bool IsInstalled() => CommandRunner.IsInstalled(".", "dotnet", "--version");
 
         public Maybe<ProjectLockFile> ResolveDependencies(string projectDirectory)
         {
@@ -58,7 +48,7 @@ namespace Peldera.SourceResolver
 
         /// <summary>
         /// Reads the targets of project.assets.json, whose keys are name/version; each dependency
-        /// gets the version resolved in the same target.
+        /// keeps the version that the package declares for it.
         /// </summary>
         internal static ProjectLockFile ReadAssets(string json)
         {
@@ -71,14 +61,11 @@ namespace Peldera.SourceResolver
             var frameworks = new Dictionary<string, Dictionary<string, ProjectLockFileDependency>>();
             foreach (var target in targets.Properties())
             {
-                var packages = ((JObject)target.Value).Properties().ToDictionary(p => p.Name.Split('/')[0], p => p);
-                frameworks[target.Name] = packages.ToDictionary(p => p.Key, p => new ProjectLockFileDependency
+                frameworks[target.Name] = ((JObject)target.Value).Properties().ToDictionary(p => p.Name.Split('/')[0], p => new ProjectLockFileDependency
                 {
-                    Type = ParseType((string)p.Value.Value["type"]),
-                    Version = p.Value.Name.Split('/')[1],
-                    Dependencies = ((JObject)p.Value.Value["dependencies"])?.Properties().ToDictionary(
-                        d => d.Name,
-                        d => packages.TryGetValue(d.Name, out var resolved) ? resolved.Name.Split('/')[1] : (string)d.Value)
+                    Type = ParseType((string)p.Value["type"]),
+                    Version = p.Name.Split('/')[1],
+                    Dependencies = ((JObject)p.Value["dependencies"])?.Properties().ToDictionary(d => d.Name, d => (string)d.Value)
                 });
             }
 

@@ -5,19 +5,9 @@ using System.Text.RegularExpressions;
 
 namespace Peldera.SourceResolver
 {
-    public interface IPipService
-    {
-        bool IsInstalled();
-
-        /// <summary>
-        /// Installs the requirements and lists the tree of the packages they name.
-        /// </summary>
-        IReadOnlyCollection<PipTextTreeRow> ResolveDependencies(string requirementsFilePath);
-    }
-
     public sealed class PipService : IPipService
     {
-        public bool IsInstalled() => CommandRunner.IsInstalled("pip", "--version") && CommandRunner.IsInstalled("pipdeptree", "--version");
+        public bool IsInstalled() => CommandRunner.IsInstalled(".", "pip", "--version") && CommandRunner.IsInstalled(".", "pipdeptree", "--version");
 
         public IReadOnlyCollection<PipTextTreeRow> ResolveDependencies(string requirementsFilePath)
         {
@@ -30,13 +20,13 @@ namespace Peldera.SourceResolver
     }
 
     /// <summary>
-    /// A line of pipdeptree output: `name==version` at the top, `  - name [required: ..., installed: version]`
-    /// below, two spaces a level.
+    /// A line of pipdeptree output: `name==version` at the top, below it `  - name [required: ..., installed: version]`,
+    /// two spaces a level, or from pipdeptree 2 on `├── name [...]` and `│   └── name [...]`, four characters a level.
     /// </summary>
     public sealed class PipTextTreeRow : TextTreeRow
     {
         private static readonly Regex TopLevel = new Regex(@"^(?<name>[^\s=]+)==(?<version>\S+)");
-        private static readonly Regex Child = new Regex(@"^(?<indent>\s*)- (?<name>\S+) \[required: .*installed: (?<version>[^\]]+)\]");
+        private static readonly Regex Child = new Regex(@"^(?<indent>[\s│]*)(?<mark>- |[├└]── )(?<name>\S+) \[required: .*installed: (?<version>[^\]]+)\]");
 
         public override string PackageManager => "Pip";
 
@@ -49,7 +39,9 @@ namespace Peldera.SourceResolver
                 var top = TopLevel.Match(line);
                 if (child.Success)
                 {
-                    rows.Add(new PipTextTreeRow { Depth = child.Groups["indent"].Length / 2, Name = child.Groups["name"].Value, Version = child.Groups["version"].Value });
+                    var indent = child.Groups["indent"].Length;
+                    var depth = child.Groups["mark"].Value == "- " ? indent / 2 : indent / 4 + 1;
+                    rows.Add(new PipTextTreeRow { Depth = depth, Name = child.Groups["name"].Value, Version = child.Groups["version"].Value });
                 }
                 else if (top.Success)
                 {

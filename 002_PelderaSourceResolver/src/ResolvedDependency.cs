@@ -59,8 +59,6 @@ namespace Peldera.SourceResolver
         public override bool Equals(object obj) => Equals(obj as ResolvedDependencyId);
 
         public override int GetHashCode() => HashCode.Combine(Name, Version);
-
-        public override string ToString() => $"{Name}@{Version}";
     }
 
     public static class ResolvedDependencyCreator

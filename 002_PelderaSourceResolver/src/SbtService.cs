@@ -5,19 +5,9 @@ using System.Xml.Linq;
 
 namespace Peldera.SourceResolver
 {
-    public interface ISbtService
-    {
-        bool IsInstalled(string projectDirectory);
-
-        /// <summary>
-        /// Runs sbt's update and reads the ivy reports it writes.
-        /// </summary>
-        IReadOnlyCollection<IvyReport> ResolveDependencies(string buildSbtPath);
-    }
-
     public sealed class SbtService : ISbtService
     {
-        public bool IsInstalled(string projectDirectory) => CommandRunner.IsInstalled("sbt", "--script-version");
+        public bool IsInstalled(string projectDirectory) => CommandRunner.IsInstalled(projectDirectory, "sbt", "--script-version");
 
         public IReadOnlyCollection<IvyReport> ResolveDependencies(string buildSbtPath)
         {
@@ -73,7 +63,5 @@ namespace Peldera.SourceResolver
 
             return result;
         }
-
-        public override string ToString() => _document.Root?.Element("info")?.ToString() ?? string.Empty;
     }
 }

@@ -1,18 +1,5 @@
 namespace Peldera.SourceResolver
 {
-    public interface IScanArguments
-    {
-        bool ShouldResolveDependenciesLocally { get; }
-
-        ScanFilePattern ExcludePatterns { get; }
-
-        bool ShouldReplaceGradleWrapperFiles { get; }
-
-        string NpmPartialResultsFallbackScriptPath { get; }
-
-        bool IgnoreDevDependencies { get; }
-    }
-
     /// <summary>
     /// Options of one scan, as the caller gives them.
     /// </summary>

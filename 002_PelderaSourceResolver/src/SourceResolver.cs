@@ -6,11 +6,6 @@ using Peldera.Infra;
 
 namespace Peldera.SourceResolver
 {
-    public interface ISourceResolver
-    {
-        Task<SourceResolverResult> ScanProjectAsync(string scanPath, ScanArguments scanArguments);
-    }
-
     /// <summary>
     /// Fingerprints the files of a folder and resolves the dependencies of the manifests among them.
     /// </summary>

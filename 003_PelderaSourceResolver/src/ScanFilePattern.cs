@@ -12,8 +12,8 @@ namespace Peldera.SourceResolver
     /// </summary>
     public sealed class ScanFilePattern
     {
-        private readonly List<string> _patterns = new List<string>();
-        private readonly List<Regex> _regexes = new List<Regex>();
+        readonly List<string> _patterns = new List<string>();
+        readonly List<Regex> _regexes = new List<Regex>();
 
         public ScanFilePattern()
         {
@@ -30,8 +30,6 @@ namespace Peldera.SourceResolver
             }
         }
 
-        public IReadOnlyCollection<string> Patterns => _patterns;
-
         public void AppendPatterns(ScanFilePattern other)
         {
             foreach (var pattern in other._patterns.Where(p => !_patterns.Contains(p)))
@@ -46,7 +44,7 @@ namespace Peldera.SourceResolver
             return _regexes.Any(r => r.IsMatch(normalizedPath));
         }
 
-        private void AddPattern(string pattern)
+        void AddPattern(string pattern)
         {
             var glob = pattern.Replace('\\', '/');
             var body = Regex.Escape(glob).Replace(@"\*\*/", "(.*/)?").Replace(@"\*\*", ".*").Replace(@"\*", "[^/]*").Replace(@"\?", "[^/]");

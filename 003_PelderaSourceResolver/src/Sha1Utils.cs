@@ -30,6 +30,6 @@ namespace Peldera.SourceResolver
             }
         }
 
-        private static string ToHex(byte[] hash) => string.Concat(hash.Select(b => b.ToString("x2")));
+        static string ToHex(byte[] hash) => string.Concat(hash.Select(b => b.ToString("x2")));
     }
 }

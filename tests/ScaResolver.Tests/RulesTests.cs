@@ -52,6 +52,29 @@ namespace Peldera.ScaResolver.Tests
         }
 
         [Fact]
+        public void PipTreeRowsAreReadInTheOldAndTheUtf8Drawing()
+        {
+            var rows = PipTextTreeRow.ParseLines("a==1\n  - b [required: >=1, installed: 2]\n    - c [required: any, installed: 3]\nd==4\n├── e [required: >=1, installed: 5]\n│   └── f [required: any, installed: 6]\n└── g [required: any, installed: 7]\n");
+
+            Assert.Equal(new[] { "a0=1", "b1=2", "c2=3", "d0=4", "e1=5", "f2=6", "g1=7" }, rows.Select(r => r.Name + r.Depth + "=" + r.Version));
+        }
+
+        [Fact]
+        public void GradleLeavesOutAProjectDependencyWithTheRowsUnderIt()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "scaresolver-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "core"));
+            File.WriteAllText(Path.Combine(folder, "build.gradle"), "dependencies { implementation project(':core')\n implementation 'com.google.guava:guava:31.1-jre' }");
+            File.WriteAllText(Path.Combine(folder, "core", "build.gradle"), "dependencies { implementation 'org.apache.logging.log4j:log4j-core:2.14.1' }");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(ScaResolverJobsTests.RepositoryRoot, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+
+            var rows = new GradleService().ResolveDependencies(folder, false);
+
+            Assert.Equal(new[] { "com.google.guava:guava", "com.google.guava:failureaccess", "org.checkerframework:checker-qual" }, rows.Select(r => r.Name));
+            Assert.Equal(0, rows.First().Depth);
+        }
+
+        [Fact]
         public void YarnLockParserReadsEntriesAndTheirDependencies()
         {
             var lockFile = Path.GetTempFileName();

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Peldera.SourceResolver
+{
+    public interface IBowerService
+    {
+        bool IsInstalled();
+
+        IReadOnlyCollection<BowerTextTreeRow> ResolveDependencyTree(string projectDirectory);
+    }
+}
