@@ -1,13 +1,16 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Peldera.Infra;
 
 namespace Peldera.SourceResolver
 {
     /// <summary>
-    /// Fingerprints .js files by a SHA-1 that ignores whitespace, so reformatting alone keeps the
-    /// value stable.
+    /// Fingerprints .js files by a SHA-1 that ignores comments and whitespace, so reformatting alone
+    /// keeps the value stable.
     /// </summary>
     public sealed class JavascriptSha1Collector : FingerprintCollectorBase
     {
@@ -29,12 +32,16 @@ namespace Peldera.SourceResolver
             return fingerprint;
         }
         
+        // A string literal is matched first and put back as it is; a comment is matched only outside one.
+        static readonly Regex StringOrComment = new Regex(@"(""(?:\\.|[^""\\])*""|'(?:\\.|[^'\\])*'|`(?:\\.|[^`\\])*`)|//[^\r\n]*|/\*.*?\*/", RegexOptions.Singleline);
+
         /// <summary>
-        /// Returns the bytes unchanged, so comments still count toward the hash.
+        /// Drops // and /* */ comments outside string literals; every other byte stays as it is.
         /// </summary>
         IReadOnlyCollection<byte> RemoveJavascriptComments(IReadOnlyCollection<byte> fileBytes)
         {
-            return fileBytes;
+            var text = Encoding.Latin1.GetString(fileBytes.ToArray());
+            return Encoding.Latin1.GetBytes(StringOrComment.Replace(text, "$1"));
         }
     }
 }

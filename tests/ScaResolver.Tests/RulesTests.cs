@@ -112,17 +112,22 @@ namespace Peldera.ScaResolver.Tests
         }
 
         [Fact]
-        public async Task JavascriptSha1IgnoresWhitespaceButPlainSha1DoesNot()
+        public async Task JavascriptSha1IgnoresWhitespaceAndCommentsButPlainSha1DoesNot()
         {
             var compact = Path.GetTempFileName() + ".js";
             var spaced = Path.GetTempFileName() + ".js";
+            var url = Path.GetTempFileName() + ".js";
+            var scheme = Path.GetTempFileName() + ".js";
             File.WriteAllText(compact, "function a(){return 1;}");
-            File.WriteAllText(spaced, "function a() {\r\n\treturn 1;\n}\n");
+            File.WriteAllText(spaced, "// one\nfunction a() {\r\n\treturn /* the\nnumber */ 1;\n}\n");
+            File.WriteAllText(url, "var u = \"http://x/\";");
+            File.WriteAllText(scheme, "var u = \"http:\";");
 
             var javascript = new JavascriptSha1Collector();
             var plain = new Sha1Collector();
 
             Assert.Equal((await javascript.CollectFileFingerprintAsync(compact)).Value, (await javascript.CollectFileFingerprintAsync(spaced)).Value);
+            Assert.NotEqual((await javascript.CollectFileFingerprintAsync(url)).Value, (await javascript.CollectFileFingerprintAsync(scheme)).Value);
             Assert.NotEqual((await plain.CollectFileFingerprintAsync(compact)).Value, (await plain.CollectFileFingerprintAsync(spaced)).Value);
         }
 
