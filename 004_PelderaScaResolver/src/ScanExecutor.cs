@@ -48,7 +48,18 @@ namespace Peldera.ScaResolver
 
             var sourceResolverResult = await _sourceResolver.ScanProjectAsync(scanPath, scanArguments);
             // Manifest paths from the resolver are relative to scanPath, so both are passed on.
-            await _scaAppClient.UploadManifestFilesAsync(GetManifestFiles(sourceResolverResult, scanPath), scanPath, scanId);
+            var manifestFiles = GetManifestFiles(sourceResolverResult, scanPath);
+            try
+            {
+                await _scaAppClient.UploadManifestFilesAsync(manifestFiles, scanPath, scanId);
+            }
+            finally
+            {
+                foreach (var manifestFile in manifestFiles)
+                {
+                    manifestFile.Dispose();
+                }
+            }
 
             var scanResult = await _scaAppClient.AnalyzeRiskAsync(sourceResolverResult, scanId);
 
@@ -72,12 +83,26 @@ namespace Peldera.ScaResolver
         }
 
         /// <summary>
-        /// Opens every manifest for reading; a missing file throws FileNotFoundException, and the
-        /// returned streams are not disposed here.
+        /// Opens every manifest for reading; a missing file throws FileNotFoundException after the
+        /// streams already opened are disposed. The caller disposes the returned streams.
         /// </summary>
         private static IReadOnlyCollection<FileStream> GetManifestFiles(SourceResolverResult sourceResolverResult, string path)
         {
-            return sourceResolverResult.DependencyResolutionResults.Select(r => new FileStream(Path.Combine(path, r.PackageManagerFile), FileMode.Open, FileAccess.Read)).ToList();
+            var manifestFiles = new List<FileStream>();
+            try
+            {
+                foreach (var r in sourceResolverResult.DependencyResolutionResults)
+                {
+                    manifestFiles.Add(new FileStream(Path.Combine(path, r.PackageManagerFile), FileMode.Open, FileAccess.Read));
+                }
+
+                return manifestFiles;
+            }
+            catch
+            {
+                manifestFiles.ForEach(f => f.Dispose());
+                throw;
+            }
         }
     }
 }
