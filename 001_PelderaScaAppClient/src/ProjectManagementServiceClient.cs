@@ -1,11 +1,12 @@
 /*
  * Looks up and creates projects on the projects endpoint. Each request carries a Bearer header
  * fetched from the access control client, which logs in again if the token has expired. A lookup
- * treats any non-success reply as "not found" and returns null, which the facade takes as the cue
- * to create the project. A failed creation throws instead.
+ * answered with 404 returns null, which the facade takes as the cue to create the project; any
+ * other failed lookup, and a failed creation, throws.
  */
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RestSharp;
@@ -33,10 +34,14 @@ namespace Peldera.ScaAppClient
             request.AddQueryParameter("name", projectName);
 
             IRestResponse response = await _restClient.ExecuteAsync(request);
+            if (response.StatusCode == HttpStatusCode.NotFound)
+            {
+                return null;
+            }
+
             if (!response.IsSuccessful)
             {
-                // Any failure, not just a missing project, gives null here.
-                return null;
+                throw new UnexpectedScaAppResponseException(nameof(GetProjectIdAsync), response);
             }
 
             // A successful lookup body is read as a single project object, and only its id is

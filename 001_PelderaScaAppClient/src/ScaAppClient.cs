@@ -57,8 +57,8 @@ namespace Peldera.ScaAppClient
         {
             Ensure.NotNullOrWhitespace(nameof(projectName), projectName);
 
-            // The create call runs only when the lookup returns null, which happens on any
-            // non-success lookup reply, so the caller either gets an id or an exception.
+            // The create call runs only when the lookup returns null, which happens when the server
+            // answers that the project is not found, so the caller either gets an id or an exception.
             return await _projectManagementServiceClient.GetProjectIdAsync(projectName) ??
                    await _projectManagementServiceClient.CreateProjectAsync(
                        projectName,
