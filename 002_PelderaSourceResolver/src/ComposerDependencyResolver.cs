@@ -109,8 +109,15 @@ namespace Peldera.SourceResolver
                         composerProdList, false);
                 }
             }
-            // A leaf already stored is kept as it is, so its first entry stays unchanged; an entry
-            // with children is written again with its own child list.
+            // A package that is also a top-level dependency stays direct, whichever path reaches it
+            // first.
+            if (extractedDependencies.TryGetValue(resolvedDependency.Id, out var storedDependency))
+            {
+                resolvedDependency.IsDirect = storedDependency.IsDirect |= isDirect;
+            }
+
+            // A leaf already stored is kept as it is; an entry with children is written again with
+            // its own child list.
             if (extractedDependencies.ContainsKey(resolvedDependency.Id) && dependency.Dependencies.None()) return;
             extractedDependencies[resolvedDependency.Id] = resolvedDependency;
         }

@@ -24,11 +24,11 @@ namespace Peldera.SourceResolver
             var gradleFiles = relativeFilePaths.Where(
                 k => Path.GetFileName(k).ToLower().Equals(GradleBuildFile) || Path.GetFileName(k).ToLower().Equals(GradleBuildKtsFile)).ToList();
 
-            // Each pass takes the shortest path as the root, drops it and all files in its
-            // directory or below, and repeats until no Gradle file is left.
+            // Each pass takes the file in the shortest directory as the root, drops it and all files
+            // in its directory or below, and repeats until no Gradle file is left.
             while (gradleFiles.Any())
             {
-                var gradleFile = gradleFiles.OrderBy(k => k.Length).First();
+                var gradleFile = gradleFiles.OrderBy(k => Path.GetDirectoryName(k).Length).ThenBy(k => k.Length).First();
                 var subGradleFiles = gradleFiles.Where(k => k != gradleFile).Where(k => IsSameOrSubDirectory(Path.GetDirectoryName(k), Path.GetDirectoryName(gradleFile))).ToList();
                 combinedResolveConfiguration.IgnoreFiles.AddRange(subGradleFiles);
 
@@ -85,10 +85,10 @@ namespace Peldera.SourceResolver
                     var matches = Regex.Matches(line, RegexModuleExtractor);
                     if (matches.Any())
                     {
-                        // Only the first quoted match per include line is used. Quotes, a leading
-                        // colon and spaces are stripped, then the text is split on commas, so
-                        // "include 'core'" gives "core".
-                        var projectModules = matches[0].Value.Trim('\'').TrimStart(':').Trim(' ').Split(',');
+                        // Only the first quoted match per include line is used. It is split on commas,
+                        // then spaces, quotes and a leading colon are stripped from each module, so
+                        // "include 'core', ':api'" gives "core" and "api".
+                        var projectModules = matches[0].Value.Split(',').Select(k => k.Trim(' ', '\'').TrimStart(':'));
                         modules.AddRange(projectModules);
                     }
                 }

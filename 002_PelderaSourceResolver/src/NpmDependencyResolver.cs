@@ -194,15 +194,22 @@ namespace Peldera.SourceResolver
                 ExtractDependenciesRecursive(childDependency, childDependencyName, extractedDependencies, false);
             }
 
-            // An already stored entry with no children of its own adds nothing, so it is left
-            // untouched.
-            if (extractedDependencies.ContainsKey(resolvedDependency.Id) && dependency.Dependencies.None())
+            // A package that is also a top-level dependency stays direct, whichever path reaches it
+            // first.
+            if (extractedDependencies.TryGetValue(resolvedDependency.Id, out var storedDependency))
+            {
+                storedDependency.IsDirect |= isDirect;
+            }
+
+            // An already stored entry with no children of its own adds nothing more, so it is left
+            // as it is.
+            if (extractedDependencies.ContainsKey(resolvedDependency.Id) && dependency.Dependencies.EmptyIfNull().None())
             {
                 return;
             }
 
             // A repeated package keeps its first entry and gains only the child ids it lacked; the
-            // first isDirect and dev flags win.
+            // first dev flag wins.
             if (extractedDependencies.ContainsKey(resolvedDependency.Id))
             {
                 MergeExtractedChildren(extractedDependencies[resolvedDependency.Id], resolvedDependency);

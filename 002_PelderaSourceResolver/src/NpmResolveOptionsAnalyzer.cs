@@ -21,9 +21,9 @@ namespace Peldera.SourceResolver
         public DependencyResolutionConfiguration GenerateResolveOptions(IReadOnlyCollection<string> relativeFilePaths, string baseDirectory, ScanArguments clientScanArguments)
         {
             var resolveConfiguration = new DependencyResolutionConfiguration();
-            // Case-insensitive suffix match, so "mypackage.json" matches as well. Shorter paths
+            // Case-insensitive file name match, so "mypackage.json" does not match. Shorter paths
             // come first, so parent folders are configured before nested ones.
-            foreach (string relativeFilePath in relativeFilePaths.Where(k => k.ToLower().EndsWith(PackageJsonFileName)).OrderBy(k => k.Length))
+            foreach (string relativeFilePath in relativeFilePaths.Where(k => Path.GetFileName(k).ToLower().Equals(PackageJsonFileName)).OrderBy(k => k.Length))
             {
                 var directoryName = Path.Combine(baseDirectory, Path.GetDirectoryName(relativeFilePath));
                 // A full install is chosen when the folder's package-lock config value is false,

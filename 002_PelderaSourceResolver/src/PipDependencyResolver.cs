@@ -43,9 +43,9 @@ namespace Peldera.SourceResolver
             try
             {
                 IReadOnlyCollection<PipTextTreeRow> textTreeRows = _pipService.ResolveDependencies(fullFilePath);
-                // Direct packages are those named in requirements.txt; matching is by exact name,
-                // so casing or spelling differences leave a package indirect.
-                var packageNames = RequirementsParser.GetPackageNames(fullFilePath).ToHashSet();
+                // Direct packages are those named in requirements.txt; pip names ignore case, and so
+                // does the match.
+                var packageNames = RequirementsParser.GetPackageNames(fullFilePath).ToHashSet(StringComparer.OrdinalIgnoreCase);
                 var resolvedDependencies = TextTreeDependencyResolver<PipTextTreeRow>.ResolveTreeDependencies(textTreeRows).EmptyIfNull();
                 foreach (var resolvedDependency in resolvedDependencies)
                 {

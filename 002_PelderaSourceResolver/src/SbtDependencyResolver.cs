@@ -68,9 +68,7 @@ namespace Peldera.SourceResolver
                     }
                 }
 
-                // Unlike the other paths, PackageManagerFile here holds the full path, not the
-                // relative one.
-                return new DependencyResolutionResult(MergeDependencies(ivyReportTrees)) { PackageManagerFile = fileFullPath, DependencyResolverStatus = dependencyResolverStatus };
+                return new DependencyResolutionResult(MergeDependencies(ivyReportTrees)) { PackageManagerFile = relativeFilePath, DependencyResolverStatus = dependencyResolverStatus };
             }
             catch (PackageManagerException e)
             {

@@ -48,10 +48,11 @@ namespace Peldera.SourceResolver {
                         continue;
                     }
 
+                    // A header right after an entry, with no blank line between, ends that entry and
+                    // starts the next.
                     if (packageLines.Count > 0 && !line.StartsWith(" ")) {
                         ParsePackageString(packageLines, result);
                         packageLines.Clear();
-                        continue;
                     }
 
                     // Continuing from the previous line, the next line in the packet
