@@ -55,7 +55,7 @@ namespace Peldera.ScaResolver.Tests
 
         private static (int ExitCode, string Output) Run(params string[] arguments)
         {
-            var executable = Path.Combine(RepositoryRoot, "004_PelderaScaResolver", "bin", Configuration, "net10.0", "ScaResolver");
+            var executable = Path.Combine(RepositoryRoot, "Peldera.ScaResolver", "bin", Configuration, "net10.0", "ScaResolver");
             var startInfo = new ProcessStartInfo(executable) { RedirectStandardOutput = true, WorkingDirectory = Path.GetTempPath() };
             foreach (var argument in arguments)
             {
