@@ -28,7 +28,7 @@ namespace Peldera.ScaResolver
             }
             catch (TargetInvocationException e)
             {
-                // FluentArgs has a bug as exceptions are nested impropelry
+                // FluentArgs has a bug as exceptions are nested improperly
                 throw e.InnerException;
             }
         }
@@ -64,7 +64,7 @@ namespace Peldera.ScaResolver
             // print usage.
             bool parsed = FluentArgsBuilder.New()
               .RegisterDefaultHelpFlags()
-              .WithApplicationDescription($"CxSCA Resolver tool." + Environment.NewLine +
+              .WithApplicationDescription("CxSCA Resolver tool." + Environment.NewLine +
                                           $"Version: {scaResolverVersion}" + Environment.NewLine +
                                           "Looking for configuration file 'Configuration.ini'")
               .Given.Flag("-v", "--version")
@@ -73,7 +73,7 @@ namespace Peldera.ScaResolver
                       // The version flag prints and ends the process with code 0 before any
                       // required parameter is checked.
                       Console.Write($"CxSCA Resolver {scaResolverVersion}" + Environment.NewLine);
-                      System.Environment.Exit(0);
+                      Environment.Exit(0);
                   }
               )
               .Parameter("-s", "--scan_path")

@@ -17,7 +17,7 @@ namespace Peldera.ScaResolver
         /// Stays null until RunLogic starts the logger, so code running earlier must use the
         /// null-conditional call.
         /// </summary>
-        private static   IExtendedLogger _logger;
+        private static IExtendedLogger _logger;
 
         /// <summary>
         /// Exit codes: 3 authentication failure, 4 scan or unexpected failure, 5 invalid arguments
@@ -32,15 +32,15 @@ namespace Peldera.ScaResolver
             }
             catch (OperationCanceledException)
             {
-                Environment.Exit(5);
+                Environment.Exit((int)ErrorCodes.ParsingError);
                 return;
             }
             catch (ArgumentException e)
             {
                 // Written to the console because the logger is not set up until the arguments are
                 // known.
-                System.Console.WriteLine(e.Message);
-                Environment.Exit(5);
+                Console.WriteLine(e.Message);
+                Environment.Exit((int)ErrorCodes.ParsingError);
                 return;
             }
 
@@ -54,7 +54,7 @@ namespace Peldera.ScaResolver
                 Console.WriteLine("An unexpected error occured: " + e.Message);
                 // Null when the failure happened before InitLogger had run.
                 _logger?.Debug(e.StackTrace);
-                Environment.Exit(4);
+                Environment.Exit((int)ErrorCodes.InternalError);
             }
         }
 
@@ -83,7 +83,7 @@ namespace Peldera.ScaResolver
                 if (scaAppResult.ScanStatusCode != ScanStatusCode.Done)
                 {
                     _logger.Info($"Scan was not successful with status: {scaAppResult.ScanStatusCode}");
-                    Environment.Exit(4);
+                    Environment.Exit((int)ErrorCodes.InternalError);
                 }
 
                 PrintRiskReportWarnings(scaAppResult.RiskReportWarnings);
@@ -96,26 +96,26 @@ namespace Peldera.ScaResolver
                 {
                     _logger.Warning(
                         $"Threshold exceeded! Scan indicates your project has vulnerabilities with severity {opts.SeverityThreshold}, exceeding your predefined threshold.Review report for more detailed information");
-                    Environment.Exit(6);
+                    Environment.Exit((int)ErrorCodes.ExceededVulnerabilitySeverityThreshold);
                 }
             }
             catch (UnexpectedAuthenticationResponseException e)
             {
                 _logger.Error("Error while trying to authenticate: "+e.Message);
                 _logger.Debug(e.StackTrace);
-                Environment.Exit(3);
+                Environment.Exit((int)ErrorCodes.AuthenticationFailure);
             }
             catch (AuthenticationFailedException e)
             {
                 _logger.Error("Error while trying to authenticate: "+e.Message);
                 _logger.Debug(e.StackTrace);
-                Environment.Exit(3);
+                Environment.Exit((int)ErrorCodes.AuthenticationFailure);
             }
             catch (Exception e)
             {
                 _logger.Error("Scan failed: "+e.Message);
                 _logger.Debug(e.StackTrace);
-                Environment.Exit(4);
+                Environment.Exit((int)ErrorCodes.InternalError);
             }
         }
 
@@ -138,24 +138,24 @@ namespace Peldera.ScaResolver
         {
             var riskReportSummary = result.RiskReportSummary;
 
-            System.Console.WriteLine();
-            System.Console.WriteLine();
-            System.Console.WriteLine($"################### Scan Summary ###################");
-            System.Console.WriteLine(
+            Console.WriteLine();
+            Console.WriteLine();
+            Console.WriteLine("################### Scan Summary ###################");
+            Console.WriteLine(
                 $" Dependencies Found :\t\t\t{riskReportSummary.TotalPackages} (from which {riskReportSummary.DirectPackages} are direct)");
-            System.Console.WriteLine();
-            System.Console.WriteLine(
+            Console.WriteLine();
+            Console.WriteLine(
                 $"High severity vulnerabilities:\t\t{riskReportSummary.HighVulnerabilityCount}");
-            System.Console.WriteLine(
+            Console.WriteLine(
                 $"Medium severity vulnerabilities:\t{ riskReportSummary.MediumVulnerabilityCount}");
-            System.Console.WriteLine(
+            Console.WriteLine(
                 $"Low severity vulnerabilities:\t\t{ riskReportSummary.LowVulnerabilityCount}");
-            System.Console.WriteLine($"###########################################################");
+            Console.WriteLine("###########################################################");
 
             // The report link is printed only when the service returned a non-blank one.
             if (result.RiskReportUrl.IsNullOrWhitespace() == false)
             {
-                System.Console.WriteLine("Full report available at: " + result.RiskReportUrl);
+                Console.WriteLine("Full report available at: " + result.RiskReportUrl);
             }
         }
 
