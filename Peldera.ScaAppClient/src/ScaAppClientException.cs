@@ -6,9 +6,9 @@ using System;
 
 namespace Peldera.ScaAppClient
 {
-    public class ScaAppClientException : System.Exception
+    public class ScaAppClientException : Exception
     {
-        public ScaAppClientException(string message, System.Exception innerException = null)
+        public ScaAppClientException(string message, Exception innerException = null)
             : base(message, innerException)
         {
         }

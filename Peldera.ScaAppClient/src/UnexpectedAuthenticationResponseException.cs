@@ -9,7 +9,7 @@ namespace Peldera.ScaAppClient
 {
     public sealed class UnexpectedAuthenticationResponseException : ScaAppClientException
     {
-        public UnexpectedAuthenticationResponseException(string response, System.Exception innerException = null)
+        public UnexpectedAuthenticationResponseException(string response, Exception innerException = null)
             : base($"Received an unexpected response from the authentication server (Response: {response})", innerException)
         {
         }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Peldera.Infra;
+using Peldera.Logging.Abstractions.Interfaces;
+using Peldera.Logging.Logger;
 using Peldera.SourceResolver.Exceptions;
 using MoreLinq.Extensions;
 
@@ -14,7 +16,7 @@ namespace Peldera.SourceResolver
     /// </summary>
     public sealed class NugetDependencyResolver : IDependencyResolver
     {
-        private static readonly Peldera.Logging.Abstractions.Interfaces.IExtendedLogger Logger = Peldera.Logging.Logger.LogManager.GetCurrentClassLogger();
+        private static readonly IExtendedLogger Logger = LogManager.GetCurrentClassLogger();
 
         private const string SolutionFilePattern = "*.csproj";
 

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Peldera.Infra;
+using Peldera.Logging.Abstractions.Interfaces;
+using Peldera.Logging.Logger;
 using Peldera.SourceResolver.Exceptions;
 using MoreLinq;
 
@@ -13,7 +15,7 @@ namespace Peldera.SourceResolver
     /// </summary>
     public sealed class SbtDependencyResolver : IDependencyResolver
     {
-        private static readonly Peldera.Logging.Abstractions.Interfaces.IExtendedLogger Logger = Peldera.Logging.Logger.LogManager.GetCurrentClassLogger();
+        private static readonly IExtendedLogger Logger = LogManager.GetCurrentClassLogger();
 
         private readonly ISbtService _sbtService;
 

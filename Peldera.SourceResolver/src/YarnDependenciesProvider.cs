@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Peldera.Infra;
 
 namespace Peldera.SourceResolver {
@@ -139,10 +140,10 @@ namespace Peldera.SourceResolver {
             var packageVersions = yarnDependencyKey.Split(", ");
             // The greedy group takes everything up to the last '@', so a scoped
             // "@scope/pkg@^1.0.0" keeps its leading '@' in the name.
-            var matchFromLock = System.Text.RegularExpressions.Regex.Match(
+            var matchFromLock = Regex.Match(
                 packageVersions.First(),
                 "(?<package>.*)@(?<version>.*)",
-                System.Text.RegularExpressions.RegexOptions.Compiled);
+                RegexOptions.Compiled);
 
             name = matchFromLock.Groups["package"].Value;
             return matchFromLock.Success;
