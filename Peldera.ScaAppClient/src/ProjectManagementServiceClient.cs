@@ -46,8 +46,7 @@ namespace Peldera.ScaAppClient
 
             // A successful lookup body is read as a single project object, and only its id is
             // kept.
-            var projectId = JsonConvert.DeserializeObject<ProjectDto>(response.Content).Id;
-            return projectId;
+            return JsonConvert.DeserializeObject<ProjectDto>(response.Content).Id;
         }
 
         public async Task<Guid> CreateProjectAsync(string projectName, IReadOnlyCollection<string> assignedTeams)
@@ -67,8 +66,7 @@ namespace Peldera.ScaAppClient
                 throw new UnexpectedScaAppResponseException(nameof(CreateProjectAsync), response);
             }
 
-            var projectId = JsonConvert.DeserializeObject<ProjectDto>(response.Content).Id;
-            return projectId;
+            return JsonConvert.DeserializeObject<ProjectDto>(response.Content).Id;
         }
     }
 }

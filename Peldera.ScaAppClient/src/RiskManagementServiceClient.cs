@@ -11,8 +11,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Peldera.Infra;
-using Peldera.Logging;
 using Peldera.Logging.Abstractions.Interfaces;
+using Peldera.Logging.Logger;
 using Peldera.SourceResolver;
 using Newtonsoft.Json;
 using RestSharp;
@@ -22,7 +22,7 @@ namespace Peldera.ScaAppClient
 {
     public sealed class RiskManagementServiceClient : IRiskManagementServiceClient
     {
-        private static readonly IExtendedLogger Logger = Peldera.Logging.Logger.LogManager.GetCurrentClassLogger();
+        private static readonly IExtendedLogger Logger = LogManager.GetCurrentClassLogger();
 
         private readonly IAccessControlClient _accessControlClient;
         /// <summary>
@@ -51,9 +51,7 @@ namespace Peldera.ScaAppClient
                 throw new UnexpectedScaAppResponseException(nameof(GetRiskReportSummaryAsync), response);
             }
 
-            RiskReportSummaryDto riskReportSummary = _jsonFileParser.ParseString<RiskReportSummaryDto>(response.Content);
-
-            return riskReportSummary;
+            return _jsonFileParser.ParseString<RiskReportSummaryDto>(response.Content);
         }
 
         public async Task<IReadOnlyCollection<RiskReportWarningDto>> GetRiskReportWarningsAsync(Guid riskReportId)
@@ -67,9 +65,7 @@ namespace Peldera.ScaAppClient
                 throw new UnexpectedScaAppResponseException(nameof(GetRiskReportWarningsAsync), response);
             }
 
-            var riskReportWarnings = _jsonFileParser.ParseString<IReadOnlyCollection<RiskReportWarningDto>>(response.Content);
-
-            return riskReportWarnings;
+            return _jsonFileParser.ParseString<IReadOnlyCollection<RiskReportWarningDto>>(response.Content);
         }
 
         public async Task<Guid> CreateScanAsync(
@@ -175,8 +171,7 @@ namespace Peldera.ScaAppClient
                 throw new UnexpectedScaAppResponseException(scaAppOperation, response);
             }
 
-            var scanId = JsonConvert.DeserializeObject<ScanDto>(response.Content).ScanId;
-            return scanId;
+            return JsonConvert.DeserializeObject<ScanDto>(response.Content).ScanId;
         }
     }
 }

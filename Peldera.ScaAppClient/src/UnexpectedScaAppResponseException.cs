@@ -13,7 +13,7 @@ namespace Peldera.ScaAppClient
         public UnexpectedScaAppResponseException(string scaAppOperation, IRestResponse response)
             : base(
                 $"Received an unexpected ScaApp response while attempting to perform \"{scaAppOperation}\"" +
-                $"{Environment.NewLine}{$"({response.StatusCode}){Environment.NewLine}"}" +
+                $"{Environment.NewLine}({response.StatusCode}){Environment.NewLine}" +
                 $"Content:{response.Content}")
         {
         }

@@ -91,9 +91,9 @@ namespace Peldera.ScaResolver
             var manifestFiles = new List<FileStream>();
             try
             {
-                foreach (var r in sourceResolverResult.DependencyResolutionResults)
+                foreach (var result in sourceResolverResult.DependencyResolutionResults)
                 {
-                    manifestFiles.Add(new FileStream(Path.Combine(path, r.PackageManagerFile), FileMode.Open, FileAccess.Read));
+                    manifestFiles.Add(new FileStream(Path.Combine(path, result.PackageManagerFile), FileMode.Open, FileAccess.Read));
                 }
 
                 return manifestFiles;

@@ -47,13 +47,13 @@ namespace Peldera.SourceResolver
 
             // All paths are listed and filtered before any file is analyzed.
             var allFiles = Directory.GetFiles(scanPath, "*.*", SearchOption.AllDirectories)
-                                    .Where(@as => ShouldAnalyzeFile(@as, folderAnalyzerParameters))
+                                    .Where(filePath => ShouldAnalyzeFile(filePath, folderAnalyzerParameters))
                                     .ToList();
             
-            Logger.Info($"Found a total of {allFiles.Count()} files to analyze", null);
+            Logger.Info($"Found a total of {allFiles.Count} files to analyze", null);
             
             // SendAsync waits while the block already holds 1000 items, which limits queued paths.
-            await allFiles.ForEachAsync(async @_ => await fileAnalyzingBlock.SendAsync(@_, _cancellationToken));
+            await allFiles.ForEachAsync(async filePath => await fileAnalyzingBlock.SendAsync(filePath, _cancellationToken));
 
             // Waits for queued files to finish; a failing file faults the block and this await
             // throws.
@@ -118,7 +118,7 @@ namespace Peldera.SourceResolver
             };
             
             return new ActionBlock<string>(
-                async @_ => await AnalyzeFileAsync(@_, scanPath, outputBag),
+                async filePath => await AnalyzeFileAsync(filePath, scanPath, outputBag),
                 executionDataflowBlockOptions
             );
         }

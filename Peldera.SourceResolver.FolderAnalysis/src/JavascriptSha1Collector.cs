@@ -21,15 +21,11 @@ namespace Peldera.SourceResolver
             // The whole file is loaded into memory before hashing.
             var fileBytes = await fileStream.ToBytesAsync();
 
-            var fileSha1 = Sha1Utils.CalculateSha1IgnoreWhitespace(RemoveJavascriptComments(fileBytes));
-            
-            var fingerprint = new Fingerprint
+            return new Fingerprint
             {
-                Value = fileSha1,
+                Value = Sha1Utils.CalculateSha1IgnoreWhitespace(RemoveJavascriptComments(fileBytes)),
                 Type = FingerprintType
             };
-
-            return fingerprint;
         }
         
         // A string literal is matched first and put back as it is; a comment is matched only outside one.

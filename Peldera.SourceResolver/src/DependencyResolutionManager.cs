@@ -31,7 +31,7 @@ namespace Peldera.SourceResolver
         /// and a given <paramref name="clientScanArguments" />.
         /// <para/>
         /// A <see cref="DependencyResolutionConfiguration"/> contains a list of files together with a list of <see cref="ResolvingConfiguration" />
-        /// which indicates which <see cref="IDependencyResolver"/> can resolve which of our input files. Adittionally, it might contain a <see cref="ResolveOptionsBase"/>
+        /// which indicates which <see cref="IDependencyResolver"/> can resolve which of our input files. Additionally, it might contain a <see cref="ResolveOptionsBase"/>
         /// which contains resolving specific options for the <see cref="IDependencyResolver"/>.
         /// <para/>
         /// By given an explicit <paramref name="clientScanArguments" /> it tries to generate the configuration based on these options. E.g. for gradle
@@ -53,8 +53,7 @@ namespace Peldera.SourceResolver
             // options and ignore list take precedence over the defaults.
             var resolvingOptions = GetResolvingOptions(relativeFilePaths, baseDirectory, clientScanArguments);
             var defaultResolver = GetDefaultDependencyResolvers(relativeFilePaths);
-            var combinedResolvers = MergeDependencyResolutionConfiguration(resolvingOptions, defaultResolver);
-            return combinedResolvers;
+            return MergeDependencyResolutionConfiguration(resolvingOptions, defaultResolver);
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace Peldera.SourceResolver
                             if ((result.DependencyResolverStatus == DependencyResolverStatus.Success || result.DependencyResolverStatus == DependencyResolverStatus.Unknown)
                                 && result.Dependencies.Count == 0)
                             {
-                                Logger.Error("Resolving a manifest file produced 0 dependencies [path=" + relativeFilePath + "]", (Exception) null, (object) result);
+                                Logger.Error("Resolving a manifest file produced 0 dependencies [path=" + relativeFilePath + "]", null, result);
                             }
 
                             Logger.Info($"Resolved {result.Dependencies.Count} dependencies for file {relativeFilePath}. [Status={result.DependencyResolverStatus}]");
@@ -81,7 +81,7 @@ namespace Peldera.SourceResolver
                             // fewer results than configured files.
                             Logger.Error("ResolveDependenciesForFiles Failed for ResolveDependencies on " + relativeFilePath, ex);
                         }
-                    }                    
+                    }
                 }
 
                 return results;

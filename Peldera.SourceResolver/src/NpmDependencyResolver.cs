@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Peldera.Infra;
+using Peldera.Logging.Abstractions.Interfaces;
+using Peldera.Logging.Logger;
 using Peldera.SourceResolver.Exceptions;
 using MoreLinq.Extensions;
 
@@ -14,7 +16,7 @@ namespace Peldera.SourceResolver
     /// </summary>
     public sealed class NpmDependencyResolver : IDependencyResolver
     {
-        private static readonly Peldera.Logging.Abstractions.Interfaces.IExtendedLogger Logger = Peldera.Logging.Logger.LogManager.GetCurrentClassLogger();
+        private static readonly IExtendedLogger Logger = LogManager.GetCurrentClassLogger();
 
         private readonly INpmService _npmService;
         private readonly Maybe<INpmService> _npmPartialResultsFallbackService;
@@ -223,7 +225,7 @@ namespace Peldera.SourceResolver
         private static void MergeExtractedChildren(ResolvedDependency dstResolvedDependency, ResolvedDependency srcResolvedDependency)
         {
             // Quadratic in the number of children, which stays small per package.
-            IEnumerable<ResolvedDependencyId> dependenciesToAdd = srcResolvedDependency.Children.Where(_ => !dstResolvedDependency.Children.Any(__ => __.Equals(_)));
+            IEnumerable<ResolvedDependencyId> dependenciesToAdd = srcResolvedDependency.Children.Where(child => !dstResolvedDependency.Children.Any(existingChild => existingChild.Equals(child)));
             dstResolvedDependency.Children.AddRange(dependenciesToAdd);
         }
     }
