@@ -27,7 +27,7 @@ namespace Peldera.SourceResolver
             {
                 var directoryName = Path.Combine(baseDirectory, Path.GetDirectoryName(relativeFilePath));
                 // A full install is chosen when the folder's package-lock config value is false,
-                // since then no lock file can only be generated.
+                // since then npm cannot generate the lock file on its own.
                 var installDependencies = !_npmService.GetPackageLockConfigValue(directoryName);
 
                 // Add throws on a duplicate path, so each relative path must appear only once in

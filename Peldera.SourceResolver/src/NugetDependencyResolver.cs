@@ -18,7 +18,7 @@ namespace Peldera.SourceResolver
     {
         private static readonly IExtendedLogger Logger = LogManager.GetCurrentClassLogger();
 
-        private const string SolutionFilePattern = "*.csproj";
+        private const string ProjectFilePattern = "*.csproj";
 
         private readonly INugetService _nugetService;
 
@@ -27,7 +27,7 @@ namespace Peldera.SourceResolver
             _nugetService = nugetService;
         }
 
-        public ScanFilePattern ResolverRequiredFilePatterns => new ScanFilePattern(SolutionFilePattern);
+        public ScanFilePattern ResolverRequiredFilePatterns => new ScanFilePattern(ProjectFilePattern);
 
         public DependencyResolutionResult ResolveDependencies(string baseDirectory, string relativeFilePath, ResolveOptionsBase resolveOptions)
         {
@@ -60,9 +60,9 @@ namespace Peldera.SourceResolver
                 }
 
                 var projectLockFile = lockFile.Value;
-                if (projectLockFile?.TargetFrameWorks == null)
+                if (projectLockFile?.TargetFrameworks == null)
                 {
-                    Logger.Warning($"Lock file contains no target frameworks. probably no project contains no dependencies");
+                    Logger.Warning("Lock file contains no target frameworks. probably no project contains no dependencies");
                     dependencyResolutionResult.DependencyResolverStatus = DependencyResolverStatus.Success;
                     return dependencyResolutionResult;
                 }
@@ -70,7 +70,7 @@ namespace Peldera.SourceResolver
                 var allDependencies = new Dictionary<ResolvedDependencyId, ResolvedDependency>();
                 // Frameworks are merged into one set keyed by name and version, so a package used
                 // by several frameworks appears once.
-                projectLockFile.TargetFrameWorks.ForEach(targetFramework =>
+                projectLockFile.TargetFrameworks.ForEach(targetFramework =>
                 {
                     targetFramework.Value.Where(k => IsSupportedDependencyType(k.Value.Type)).ForEach(dependency => { CreateResolvedDependencies(allDependencies, dependency.Key, dependency.Value); });
                 });

@@ -11,7 +11,7 @@ namespace Peldera.SourceResolver
         /// <summary>
         /// Target framework → package name → package.
         /// </summary>
-        public Dictionary<string, Dictionary<string, ProjectLockFileDependency>> TargetFrameWorks { get; set; }
+        public Dictionary<string, Dictionary<string, ProjectLockFileDependency>> TargetFrameworks { get; set; }
     }
 
     public sealed class ProjectLockFileDependency
@@ -69,7 +69,7 @@ namespace Peldera.SourceResolver
                 });
             }
 
-            return new ProjectLockFile { TargetFrameWorks = frameworks };
+            return new ProjectLockFile { TargetFrameworks = frameworks };
         }
 
         private static NugetDependencyType ParseType(string type) => type == "package" ? NugetDependencyType.Package
