@@ -66,7 +66,7 @@ namespace Peldera.ScaResolver.Tests
             Directory.CreateDirectory(Path.Combine(folder, "core"));
             File.WriteAllText(Path.Combine(folder, "build.gradle"), "dependencies { implementation project(':core')\n implementation 'com.google.guava:guava:31.1-jre' }");
             File.WriteAllText(Path.Combine(folder, "core", "build.gradle"), "dependencies { implementation 'org.apache.logging.log4j:log4j-core:2.14.1' }");
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(ScaResolverJobsTests.RepositoryRoot, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(ScaResolverRunTests.RepositoryRoot, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 
             var rows = new GradleService().ResolveDependencies(folder, false);
 

@@ -9,7 +9,7 @@ using Xunit;
 namespace Peldera.ScaResolver.Tests
 {
     /// <summary>
-    /// Starts the SCA server stand-in on its own port for the job tests.
+    /// Starts the SCA server stand-in on its own port for the tests that run ScaResolver.
     /// </summary>
     public sealed class ScaServerFixture : IDisposable
     {
@@ -19,7 +19,7 @@ namespace Peldera.ScaResolver.Tests
 
         public ScaServerFixture()
         {
-            var serverDll = Path.Combine(ScaResolverJobsTests.RepositoryRoot, "stubs", "ScaServer", "bin", ScaResolverJobsTests.Configuration, "net10.0", "ScaServer.dll");
+            var serverDll = Path.Combine(ScaResolverRunTests.RepositoryRoot, "stubs", "ScaServer", "bin", ScaResolverRunTests.Configuration, "net10.0", "ScaServer.dll");
             _server = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { serverDll, "--urls", Url }, RedirectStandardOutput = true });
             for (var attempt = 0; attempt < 100; attempt++)
             {
@@ -48,7 +48,7 @@ namespace Peldera.ScaResolver.Tests
     /// Runs the built ScaResolver executable, as a user starts it, against the SCA server stand-in,
     /// with the tool stand-ins of stubs/bin first on PATH.
     /// </summary>
-    public sealed class ScaResolverJobsTests : IClassFixture<ScaServerFixture>
+    public sealed class ScaResolverRunTests : IClassFixture<ScaServerFixture>
     {
         public static readonly string RepositoryRoot = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", ".."));
         public static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
